@@ -1,0 +1,1 @@
+public delegate bool EnumCallBack(int hwnd, int lParam);
