@@ -98,9 +98,11 @@ namespace MSGAlert
             // The pulse and screensaver timers both tick every 10000 ms. They are started in
             // DisableLogin after a successful login and stopped in EnableLogin.
             checkPulse.Interval = 10000;
+            checkPulse.Tick += new EventHandler(CheckPulse_Tick);
 
             checkScreensaver = new Timer();
             checkScreensaver.Interval = 10000;
+            checkScreensaver.Tick += new EventHandler(CheckScreensaver_Tick);
         }
 
 
@@ -216,11 +218,7 @@ namespace MSGAlert
             m_open.Font = boldFont;
             setToolTip("Connected to " + settings.getNotifyHost());
             checkPulse.Start();
-            // Tick handlers are added on every call, and the timers are only stopped on logout,
-            // never unsubscribed. After n logins each tick runs its handler n times.
-            checkPulse.Tick += new EventHandler(CheckPulse_Tick);
             checkScreensaver.Start();
-            checkScreensaver.Tick += new EventHandler(CheckScreensaver_Tick);
             Hide();
         }
 
@@ -393,6 +391,7 @@ namespace MSGAlert
         {
             IntPtr hwnd = this.Handle;
             Utils.focusWindow(hwnd);
+            this.Show();
         }
 
         /// <summary>

@@ -60,8 +60,9 @@ namespace MSGAlert
         private void btnCancel_Click(object sender, EventArgs e)
         {
             // Hiding rather than closing keeps this instance and its settings reference reusable
-            // for the next Shown.
-            this.Hide();
+            // for the next Shown. Ending the dialog through DialogResult also enables the login
+            // window again, which Mono leaves disabled after a plain Hide.
+            this.DialogResult = DialogResult.Cancel;
         }
 
         private void btnHelp_Click(object sender, EventArgs e)
@@ -72,7 +73,7 @@ namespace MSGAlert
         private void btnSave_Click(object sender, EventArgs e)
         {
             SaveSettings();
-            this.Hide();
+            this.DialogResult = DialogResult.OK;
         }
 
         private void PopulateFields()
@@ -99,6 +100,7 @@ namespace MSGAlert
 
             // If the saved value matches no entry, no text is set, and the drop-down list shows no
             // selection.
+            cboShowBalloon.Items.Clear();
             for (int Loop = 0; Loop < balloonChoice.Length; Loop++)
             {
                 cboShowBalloon.DisplayMember = "Display";

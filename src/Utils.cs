@@ -16,7 +16,7 @@ namespace MSGAlert
     /// Callback shape for EnumWindows: returning false stops the enumeration, and true moves on to
     /// the next top-level window.
     /// </summary>
-    delegate Boolean EnumCallBack(int hwnd, int lParam);
+    delegate Boolean EnumCallBack(int hwnd, IntPtr lParam);
 
     class Utils
     {
@@ -29,7 +29,7 @@ namespace MSGAlert
         private const int SW_SHOWDEFAULT = 10;
 
         [DllImport("user32.Dll")]
-        public static extern int EnumWindows(EnumCallBack x, int y);
+        public static extern int EnumWindows(EnumCallBack x, IntPtr y);
         [DllImport("User32.Dll")]
         public static extern void GetWindowText(int h, StringBuilder s, int nMaxCount);
         [DllImport("User32.Dll")]
@@ -120,7 +120,7 @@ namespace MSGAlert
             // matched. This relies on EnumWindows returning only after every callback has run,
             // while i is still on this stack frame.
             int i = 0;
-            EnumWindows(new EnumCallBack(msgWindowOpenCallback), (int)&i);
+            EnumWindows(new EnumCallBack(msgWindowOpenCallback), (IntPtr)(&i));
 
             if (i == 0)
             {
@@ -142,7 +142,7 @@ namespace MSGAlert
         /// </summary>
         public void closeMSGLaunchWindow()
         {
-            EnumWindows(new EnumCallBack(EnumWindowCallBack), 0);
+            EnumWindows(new EnumCallBack(EnumWindowCallBack), IntPtr.Zero);
         }
 
         unsafe public void openMsgMap(string URL)
@@ -150,7 +150,7 @@ namespace MSGAlert
             targetURL = URL;
             int i = 0;
 
-            EnumWindows(new EnumCallBack(msgMapWindowOpenCallback), (int)&i);
+            EnumWindows(new EnumCallBack(msgMapWindowOpenCallback), (IntPtr)(&i));
 
             if (i == 0)
             {
@@ -168,7 +168,7 @@ namespace MSGAlert
         /// Always returns true so that every window is checked, and more than one launchpad can be
         /// closed.
         /// </summary>
-        private static Boolean EnumWindowCallBack(int hwnd, int lParam)
+        private static Boolean EnumWindowCallBack(int hwnd, IntPtr lParam)
         {
             IntPtr windowHandle = (IntPtr)hwnd;
             StringBuilder windowTitle = new StringBuilder(1024);
@@ -188,7 +188,7 @@ namespace MSGAlert
             return true;
         }
 
-        unsafe private static Boolean msgWindowOpenCallback(int hwnd, int lParam)
+        unsafe private static Boolean msgWindowOpenCallback(int hwnd, IntPtr lParam)
         {
             Process p = new Process();
             p.StartInfo.FileName = getDefaultBrowser();
@@ -217,7 +217,7 @@ namespace MSGAlert
             return true;
         }
 
-        unsafe private static Boolean msgMapWindowOpenCallback(int hwnd, int lParam)
+        unsafe private static Boolean msgMapWindowOpenCallback(int hwnd, IntPtr lParam)
         {
             Process p = new Process();
             p.StartInfo.FileName = getDefaultBrowser();

@@ -3,7 +3,7 @@ using System.Windows.Forms;
 
 namespace MSGAlert
 {
-    static class MSGAlert
+    static class Program
     {
         /// <summary>
         /// The main entry point for the application.
