@@ -5,7 +5,9 @@ set -e
 cd "$(dirname "$0")"
 trap 'kill $(jobs -p) 2>/dev/null' EXIT
 if [ -z "$DISPLAY" ]; then
-    export DISPLAY=:97
+    d=97
+    while [ -e /tmp/.X$d-lock ]; do d=$((d + 1)); done
+    export DISPLAY=:$d
     Xvfb $DISPLAY -noreset -screen 0 1024x768x24 >/dev/null 2>&1 &
     until xset q >/dev/null 2>&1; do sleep 0.2; done
     [ "$1" = start ] && trayer --edge top --align right --widthtype pixel --width 120 &
