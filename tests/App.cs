@@ -7,7 +7,6 @@ using System.Runtime.CompilerServices;
 using System.Threading;
 using System.Windows.Forms;
 using Microsoft.Win32;
-using MSGAlert;
 using NotifierStub;
 using Xunit;
 
