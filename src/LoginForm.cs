@@ -74,6 +74,7 @@ namespace MSGAlert
             m_status.Enabled = false;
             m_open.Enabled = false;
             m_logout.Enabled = false;
+            m_map.Enabled = false;
 
             txtUsername.Text = settings.getUsername();
             if (settings.getAutoLogin())

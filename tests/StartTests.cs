@@ -20,6 +20,7 @@ namespace MSGAlert.Tests
                 Assert.True(app.Settings.getDebugMode());
                 Assert.Contains("Application Started", App.DebugLog);
                 Assert.Equal("alice", app.Get<TextBox>("txtUsername").Text);
+                Assert.False(app.Get<ToolStripItem>("m_map").Enabled);
                 App.WaitFor(() => app.Form.Visible);
             }
         }
