@@ -32,10 +32,9 @@ namespace MSGAlert
 		{
 			try
 			{
-				m_client = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
-
 				IPHostEntry hostEntry= Dns.GetHostEntry(settings.getNotifyHost());
 				IPAddress ipAddress = hostEntry.AddressList[0];
+				m_client = new Socket(ipAddress.AddressFamily, SocketType.Stream, ProtocolType.Tcp);
 				string portNum = settings.getNotifyPort();
 				int portn = Convert.ToInt32(portNum, 10);
 				IPEndPoint ipEnd = new IPEndPoint(ipAddress,portn);
@@ -54,6 +53,7 @@ namespace MSGAlert
 				
 			catch(SocketException ex)
 			{
+				CloseClient();
 				loginForm.HandleCommand("status=offline");
 				string msg = "Could not connect to MSG server. \n" + ex.Message;
 				MessageBox.Show(msg, "MSG Alert");
@@ -168,10 +168,9 @@ namespace MSGAlert
 				}
 
 				//convert the byte array into a string
-				char[] chars = new char[bytesReceived];
-				Decoder d = Encoding.UTF8.GetDecoder();
-				int charLen = d.GetChars(m_buffer, 0, bytesReceived, chars, 0);
-				string dataReceived = new string(chars);
+				char[] chars = new char[decoder.GetCharCount(m_buffer, 0, bytesReceived)];
+				int charLen = decoder.GetChars(m_buffer, 0, bytesReceived, chars, 0);
+				string dataReceived = new string(chars, 0, charLen);
 				localBuffer += dataReceived;
 
 				int indexOf;
@@ -260,6 +259,8 @@ namespace MSGAlert
 		private Utils utils = new Utils();
 		IAsyncResult m_result;
 		private byte[] m_buffer = new byte[Connection.bufferSize];
+		//keeps a character that is split between two receives
+		private Decoder decoder = Encoding.UTF8.GetDecoder();
 		private string localBuffer = "";
 		private Queue processQ = new Queue();
 	}

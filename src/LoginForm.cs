@@ -81,16 +81,15 @@ namespace MSGAlert
             {
                 txtPassword.Text = settings.getPassword();
             }
-            // If a username is already remembered, focus arguably belongs on the password box. As
-            // written, the username box is focused when it is non-empty and the password box when
-            // it is empty.
-            if (txtUsername.Text != "")
+            // If a username is already remembered, focus goes to the password box. Otherwise the
+            // username box is focused. Select works before the form is shown, where Focus does not.
+            if (txtUsername.Text == "")
             {
-                txtUsername.Focus();
+                txtUsername.Select();
             }
             else
             {
-                txtPassword.Focus();                
+                txtPassword.Select();                
             }
 
             Shown += new EventHandler(AutoLogin);
@@ -555,12 +554,11 @@ namespace MSGAlert
                             break;
                         case "fail":
                             String failMsg = comms[1];
-                            // A fail message may itself contain one '='. The third part is joined
-                            // back on, and the empty catch covers the case where there is no third
-                            // part. Text after a second '=' is lost.
+                            // A fail message may itself contain '=', so the whole text after the
+                            // first '=' is shown.
                             try
                             {
-                                failMsg += "=" + comms[2];
+                                failMsg = comm.Substring(comms[0].Length + 1);
                             }
                             catch
                             {

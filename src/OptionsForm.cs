@@ -143,8 +143,8 @@ namespace MSGAlert
 
         private void OptionsForm_Shown(object sender, EventArgs e)
         {
-            // Fields are reloaded from settings on every show, so edits left by Cancel are
-            // discarded.
+            // This runs on VisibleChanged, as Shown fires only once. Fields are reloaded from
+            // settings on every show and hide, so edits left by Cancel are discarded.
             init(settings);
         }
     }

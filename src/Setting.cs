@@ -65,11 +65,11 @@ namespace MSGAlert
             {
                 byte[] retString;
                 
-                // Decrypts with no extra entropy, matching setPassword. Bytes go through ASCII, so
-                // a non-ASCII character saved earlier comes back as '?'.
+                // Decrypts with no extra entropy, matching setPassword. Bytes go through UTF-8, as
+                // setPassword wrote them.
                 retString = dp.Decrypt(passwordBytes, null);
 
-                password = System.Text.Encoding.ASCII.GetString(retString);
+                password = System.Text.Encoding.UTF8.GetString(retString);
             }
 
             resource = Resources.DEFAULT_RESOURCE;
@@ -192,7 +192,7 @@ namespace MSGAlert
         public void setPassword(String password)
         {
             // encrypt password and store it in registry using DPAPI
-            byte[] encryptedPassword= dp.Encrypt(System.Text.Encoding.ASCII.GetBytes(password), null);
+            byte[] encryptedPassword= dp.Encrypt(System.Text.Encoding.UTF8.GetBytes(password), null);
 
             utils.saveBinaryKey("securePassword", encryptedPassword);
 

@@ -25,6 +25,7 @@ namespace MSGAlert
         private const int SW_SHOWMINIMIZED = 2;
         private const int SW_SHOWMAXIMIZED = 3;
         private const int SW_SHOWNOACTIVATE = 4;
+        private const int SW_SHOW = 5;
         private const int SW_RESTORE = 9;
         private const int SW_SHOWDEFAULT = 10;
 
@@ -67,6 +68,7 @@ namespace MSGAlert
             if (rk != null)
             {
                 returnValue = rk.GetValue(name, "").ToString();
+                rk.Close();
             }
 
             return returnValue;
@@ -82,6 +84,7 @@ namespace MSGAlert
             {
                 // The cast assumes the value was stored as binary. A missing value yields null.
                 returnValue = (byte[])rk.GetValue(name, null);
+                rk.Close();
             }
 
             return returnValue;
@@ -94,6 +97,7 @@ namespace MSGAlert
             RegistryKey rk = Registry.CurrentUser.CreateSubKey("SOFTWARE\\MSGAlert");
 
             rk.SetValue(name, value);
+            rk.Close();
 
             return true;
 
@@ -104,6 +108,7 @@ namespace MSGAlert
             RegistryKey rk = Registry.CurrentUser.CreateSubKey("SOFTWARE\\MSGAlert");
 
             rk.SetValue(name, value);
+            rk.Close();
 
             return true;
 
@@ -409,14 +414,15 @@ namespace MSGAlert
                 Utils.SetForegroundWindow(m_hWnd);
             }
 
-            // A minimized window needs SW_RESTORE. Any other window is shown normally.
+            // A minimized window needs SW_RESTORE. Any other window is shown in its current size,
+            // so a maximized one stays maximized.
             if (Utils.IsIconic(m_hWnd))
             {
                 Utils.ShowWindowAsync(m_hWnd, SW_RESTORE);
             }
             else
             {
-                Utils.ShowWindowAsync(m_hWnd, SW_SHOWNORMAL);
+                Utils.ShowWindowAsync(m_hWnd, SW_SHOW);
             }
         }
 

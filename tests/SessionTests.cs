@@ -1,5 +1,8 @@
 using System;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading.Tasks;
 using System.Windows.Forms;
 using MSGAlert.Properties;
 using Xunit;
@@ -36,8 +39,8 @@ namespace MSGAlert.Tests
             App.Reset();
             using (App app = new App())
             {
-                app.Login("demo", "wrong");
-                Assert.Equal("Wrong username or password for demo", App.CloseMessageBox());
+                app.Login("x=y=z", "wrong");
+                Assert.Equal("Wrong username or password for x=y=z", App.CloseMessageBox());
                 App.WaitFor(() => (bool)app.Form.Invoke((Func<bool>)(() => app.Get<Button>("btnLogin").Enabled)));
                 Assert.Equal("offline", app.Settings.getCurrentStatus());
 
@@ -57,6 +60,17 @@ namespace MSGAlert.Tests
                 Assert.StartsWith("Could not connect to MSG server", App.CloseMessageBox());
                 App.WaitFor(() => login.IsCompleted);
                 Assert.Equal("offline", app.Settings.getCurrentStatus());
+
+                // A notifier host that resolves to an IPv6 address is reached.
+                TcpListener notifier = new TcpListener(IPAddress.IPv6Loopback, 0);
+                notifier.Start();
+                app.Settings.setNotifyHost("::1");
+                app.Settings.setNotifyPort(((IPEndPoint)notifier.LocalEndpoint).Port.ToString());
+                Task<TcpClient> accepted = notifier.AcceptTcpClientAsync();
+                app.Form.BeginInvoke((Action)(() => app.Login()));
+                Assert.True(accepted.Wait(10000));
+                accepted.Result.Close();
+                notifier.Stop();
             }
         }
 
@@ -115,7 +129,7 @@ namespace MSGAlert.Tests
         {
             using (App app = App.LoggedIn())
             {
-                app.Server.Send("newmsg:hello from bob");
+                app.Server.Send("newmsg:héllo from zoë");
                 App.WaitFor(() => app.Settings.getUnreadMessages());
                 app.WaitForBalloon("New message");
                 Assert.Equal(App.Colour(Resources.onlineMsg), app.TrayColour);

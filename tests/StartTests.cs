@@ -67,6 +67,8 @@ namespace MSGAlert.Tests
             byte[] saved = new Utils().getBinaryKey("securePassword");
             Assert.DoesNotContain("secret", Encoding.ASCII.GetString(saved));
             Assert.Equal("secret", new Setting().getPassword());
+            new Setting().setPassword("pässwörd");
+            Assert.Equal("pässwörd", new Setting().getPassword());
         }
 
         [Theory]
