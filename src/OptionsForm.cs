@@ -60,7 +60,7 @@ namespace MSGAlert
         private void btnCancel_Click(object sender, EventArgs e)
         {
             // Hiding rather than closing keeps this instance and its settings reference reusable
-            // for the next Shown. Ending the dialog through DialogResult also enables the login
+            // for the next show. Ending the dialog through DialogResult also enables the login
             // window again, which Mono leaves disabled after a plain Hide.
             this.DialogResult = DialogResult.Cancel;
         }
