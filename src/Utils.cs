@@ -180,7 +180,7 @@ namespace MSGAlert
             StringBuilder windowName = new StringBuilder(256);
 
             GetClassName(hwnd, windowName, windowName.Capacity);
-            GetWindowText((int)windowHandle, windowTitle, windowTitle.Capacity);
+            GetWindowText(hwnd, windowTitle, windowTitle.Capacity);
 
             if (windowName.Length > 0)
             {
@@ -203,7 +203,7 @@ namespace MSGAlert
             StringBuilder windowName = new StringBuilder(256);
             
             GetClassName(hwnd, windowName, windowName.Capacity);
-            GetWindowText((int)windowHandle, windowTitle, windowTitle.Capacity);
+            GetWindowText(hwnd, windowTitle, windowTitle.Capacity);
 
             string pageTitle = "MSG™";
 
@@ -232,7 +232,7 @@ namespace MSGAlert
             StringBuilder windowName = new StringBuilder(256);
 
             GetClassName(hwnd, windowName, windowName.Capacity);
-            GetWindowText((int)windowHandle, windowTitle, windowTitle.Capacity);
+            GetWindowText(hwnd, windowTitle, windowTitle.Capacity);
 
             string pageTitle = "MSG Presence Map";
 
