@@ -30,11 +30,11 @@ namespace MSGAlert
         private const int SW_SHOWDEFAULT = 10;
 
         [DllImport("user32.Dll")]
-        public static extern int EnumWindows(EnumCallBack x, IntPtr y);
+        public static extern int EnumWindows(EnumCallBack callback, IntPtr lParam);
         [DllImport("User32.Dll")]
-        public static extern void GetWindowText(int h, StringBuilder s, int nMaxCount);
+        public static extern void GetWindowText(int hWnd, StringBuilder lpString, int nMaxCount);
         [DllImport("User32.Dll")]
-        public static extern void GetClassName(int h, StringBuilder s, int nMaxCount);
+        public static extern void GetClassName(int hWnd, StringBuilder lpClassName, int nMaxCount);
         [DllImport("User32.Dll", EntryPoint = "PostMessage")]
         public static extern IntPtr PostMessage(IntPtr hWnd, int msg, int wParam, int lParam);
         [DllImport("user32.dll")]
