@@ -177,12 +177,12 @@ namespace MSGAlert
         {
             IntPtr windowHandle = (IntPtr)hwnd;
             StringBuilder windowTitle = new StringBuilder(1024);
-            StringBuilder windowName = new StringBuilder(256);
+            StringBuilder className = new StringBuilder(256);
 
-            GetClassName(hwnd, windowName, windowName.Capacity);
+            GetClassName(hwnd, className, className.Capacity);
             GetWindowText(hwnd, windowTitle, windowTitle.Capacity);
 
-            if (windowName.Length > 0)
+            if (className.Length > 0)
             {
                 if (windowTitle.ToString().IndexOf("MSG™ - popup launchpad") >= 0)
                 {
@@ -200,15 +200,15 @@ namespace MSGAlert
 
             IntPtr windowHandle = (IntPtr)hwnd;
             StringBuilder windowTitle = new StringBuilder(1024);
-            StringBuilder windowName = new StringBuilder(256);
+            StringBuilder className = new StringBuilder(256);
             
-            GetClassName(hwnd, windowName, windowName.Capacity);
+            GetClassName(hwnd, className, className.Capacity);
             GetWindowText(hwnd, windowTitle, windowTitle.Capacity);
 
             string pageTitle = "MSG™";
 
             // Windows with an empty class name are skipped.
-            if (windowName.Length > 0)
+            if (className.Length > 0)
             {
                 if (windowTitle.ToString().IndexOf(pageTitle) >= 0)
                 {
@@ -229,14 +229,14 @@ namespace MSGAlert
 
             IntPtr windowHandle = (IntPtr)hwnd;
             StringBuilder windowTitle = new StringBuilder(1024);
-            StringBuilder windowName = new StringBuilder(256);
+            StringBuilder className = new StringBuilder(256);
 
-            GetClassName(hwnd, windowName, windowName.Capacity);
+            GetClassName(hwnd, className, className.Capacity);
             GetWindowText(hwnd, windowTitle, windowTitle.Capacity);
 
             string pageTitle = "MSG Presence Map";
 
-            if (windowName.Length > 0)
+            if (className.Length > 0)
             {
                 if (windowTitle.ToString().IndexOf(pageTitle) >= 0)
                 {
