@@ -260,8 +260,6 @@ namespace MSGAlert
 
             char[] retVal = new char[(inputLength * 8)+1];
 
-            DateTime time = DateTime.Now;
-            int secs = time.Millisecond;
             Random rnd = new Random();
 
             for (int Loop = 0; Loop < inputLength; Loop++)
