@@ -63,13 +63,13 @@ namespace MSGAlert
             byte[] passwordBytes = utils.getBinaryKey("securePassword");
             if (passwordBytes != null)
             {
-                byte[] retString;
+                byte[] decryptedPassword;
                 
                 // Decrypts with no extra entropy, matching setPassword. Bytes go through UTF-8, as
                 // setPassword wrote them.
-                retString = dp.Decrypt(passwordBytes, null);
+                decryptedPassword = dp.Decrypt(passwordBytes, null);
 
-                password = System.Text.Encoding.UTF8.GetString(retString);
+                password = System.Text.Encoding.UTF8.GetString(decryptedPassword);
             }
 
             resource = Resources.DEFAULT_RESOURCE;
