@@ -208,7 +208,7 @@ namespace MSGAlert
             this.ShowInTaskbar = false;
             this.StartPosition = System.Windows.Forms.FormStartPosition.CenterScreen;
             this.Text = "Options";
-            this.VisibleChanged += new System.EventHandler(this.OptionsForm_Shown);
+            this.VisibleChanged += new System.EventHandler(this.OptionsForm_VisibleChanged);
             this.ResumeLayout(false);
             this.PerformLayout();
 

@@ -141,7 +141,7 @@ namespace MSGAlert
             cboNotifyHost.Text = cboHost.Text;
         }
 
-        private void OptionsForm_Shown(object sender, EventArgs e)
+        private void OptionsForm_VisibleChanged(object sender, EventArgs e)
         {
             // This runs on VisibleChanged, as Shown fires only once. Fields are reloaded from
             // settings on every show and hide, so edits left by Cancel are discarded.
