@@ -1,1 +1,0 @@
-public delegate bool EnumCallBack(int hwnd, int lParam);
